@@ -68,7 +68,8 @@ namespace syrotor.Cs.BDUS
                     MousePressedBackground = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Resources/windows/Button/Button-3.png"))),
                     MouseOverBackground = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Resources/windows/Button/Button-1.png"))),
                     Background = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Resources/windows/Button/Button-0.png"))),
-                    HorizontalAlignment = HorizontalAlignment.Right
+                    HorizontalAlignment = HorizontalAlignment.Right,
+                    Tag = n
                 };
                 delete.Click += click;
                 num = new Label()
