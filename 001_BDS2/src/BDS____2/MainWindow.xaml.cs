@@ -318,7 +318,7 @@ namespace BDS控制面板2
                         case MessageBoxResult.Cancel:Environment.Exit(0);break;
                     }
                 }
-                else if (BackStage.ReadAuthorizationFile(rootDirectory + ".modDll\\Authorization.orz", ref AuthorizationKey))
+                else if (BackStage.ReadAuthorizationFile(rootDirectory + ".modDll\\Authorization.orz", out AuthorizationKey))
                 {
                     stage = BackStage.GetStageBack(AuthorizationKey);
                     if (!stage.authorized)
@@ -441,8 +441,16 @@ namespace BDS控制面板2
 
                 //---------------------完毕
                 #endregion
+                StartProcessinspection();
                 frm.Close();
-                MessageBox.Show(ServerPanelMeg.GetAnnouncement, "公告", MessageBoxButton.OK, MessageBoxImage.Information);
+                try
+                {
+                    MessageBox.Show(ServerPanelMeg.GetAnnouncement, "公告", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch
+                {
+                    MessageBox.Show("公告获取失败", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 if (stage.authorized)
                 {
                     System.Timers.Timer AuthTimer = new System.Timers.Timer() { Interval = 3600000, AutoReset = true, Enabled = true };
@@ -883,7 +891,7 @@ namespace BDS控制面板2
 
         private void CloseSystem(bool stop = false)
         {
-            if (backuping)
+            if (BackUping)
             {
                 if (!stop)
                 {
@@ -933,7 +941,7 @@ namespace BDS控制面板2
                         CloseSystem(true);
                     }
                     string Auth = null;
-                    if (BackStage.ReadAuthorizationFile(rootDirectory + ".modDll\\Authorization.orz", ref Auth))
+                    if (BackStage.ReadAuthorizationFile(rootDirectory + ".modDll\\Authorization.orz", out Auth))
                     {
                         stage = BackStage.GetStageBack(Auth);
                         if (!stage.authorized)
