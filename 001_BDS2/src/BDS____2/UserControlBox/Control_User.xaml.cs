@@ -9,9 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using LiveCharts;
-using LiveCharts.Configurations;
 using LiveCharts.Wpf;
-using LiveCharts.Defaults;
 
 using System.Threading;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows;
 using BDS控制面板2;
 using BDS控制面板2.Cs;
-using ServerProperties;
 
 namespace syrotor.Cs.PPF
 {
