@@ -17,7 +17,7 @@ namespace syrotor.Cs.BDUS
 
     /// <summary>
     /// One row in the list of daily scheduled times. Hour and minute are fixed at construction, and
-    /// ID is only the index shown in the row.
+    /// ID is the row's index, shown in the row and carried in its delete button's Tag.
     /// </summary>
     public class BDUI
     {
@@ -47,7 +47,7 @@ namespace syrotor.Cs.BDUS
 
         /// <summary>
         /// Every read builds a new set of controls and subscribes click to the new button. The
-        /// label shows ID as it is at that moment, so set ID before reading.
+        /// label and the button's Tag take ID as it is at that moment, so set ID before reading.
         /// </summary>
         public Grid GetGrid
         {
