@@ -23,5 +23,12 @@ namespace BDS2.Tests
             Assert.Equal("RoDB.exe", ServerExE.GetName(BDSType.bdxc));
             Assert.Null(ServerExE.GetName(BDSType.define));
         }
+
+        [Fact]
+        public void PanelVersionReachesTheAssembly()
+        {
+            // MainWindow's update check compares this with the published version.
+            Assert.Equal(new System.Version(2, 0, 0, 0), typeof(BrainIP).Assembly.GetName().Version);
+        }
     }
 }
