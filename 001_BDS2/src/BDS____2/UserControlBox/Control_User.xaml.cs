@@ -74,6 +74,8 @@ namespace BDS控制面板2.UserControlBox
             // The date is dropped so the time can be compared with the schedule entries. For
             // example, 14:30:05 becomes 0001-01-01 14:30:05.
             DateTime nowTime = new DateTime(1, 1, 1, e.SignalTime.Hour, e.SignalTime.Minute,e.SignalTime.Second);
+            // A Next on day 2 comes back to day 1 once midnight has passed.
+            if (Next - nowTime >= TimeSpan.FromDays(1)) Next = Next.AddDays(-1);
             TimerShow.Dispatcher.Invoke(new Action(() => {
                 TimerShow.Content = (Next - nowTime).ToString();
             }));//多进程问题
@@ -99,11 +101,11 @@ namespace BDS控制面板2.UserControlBox
                     break;
                 }
             }
-            // If no entry is later today, Next falls back to day 2 at the current hour and minute.
+            // If no entry is later today, Next falls back to the first entry on day 2.
             // With entries 08:00 and 20:00, a call at 12:00:00 gives 20:00. A call at 21:00:30
-            // gives 0001-01-02 21:00.
-            if ((Next - nowT).TotalSeconds < 0)
-                Next = new DateTime(1, 1, 2, nowTime.Hour, nowTime.Minute, 0);
+            // gives 0001-01-02 08:00.
+            if ((Next - nowT).TotalSeconds <= 0 && clockList.Count > 0)
+                Next = ((DateTime)clockList[0]).AddDays(1);
             return Next;
         }//计算下一个计划备份时间
 
