@@ -644,6 +644,10 @@ namespace BDS控制面板2
                 MaxSaveWords = Convert.ToInt32(MaxSaveWords_Key);
             else
                 yuuka.YuukaWriter("MaxSaveWords", MaxSaveWords);
+            if (yuuka.YuukaFindKey("Color", out string Color_Key))
+                ColorSet(Convert.ToInt32(Color_Key));
+            else
+                yuuka.YuukaWriter("Color", ColorNum);
         }
 
         //杀死上次进程
