@@ -141,6 +141,10 @@ namespace BDS控制面板2.Cs
             });
             // Cleared before launch so that the first output lines and any early exit are handled.
             Closed = false;
+            // A new run is unplanned until stopped and has no server process yet, so Bds_Exited
+            // ignores the exits of the previous run's processes.
+            StopID = 0;
+            BDSserver = null;
             DllMeg = @"..\.bds\";
 
             //输出提示启动
@@ -238,10 +242,14 @@ namespace BDS控制面板2.Cs
                 if (!serverProcess.HasExited)
                 {
                     // The command goes to the raw stream as UTF-8 bytes, then the empty WriteLine
-                    // appends the line terminator that makes the server run it.
+                    // appends the line terminator that makes the server run it; the lock keeps
+                    // commands sent from several threads whole.
                     byte[] sendMeg = Encoding.UTF8.GetBytes(cmd);
-                    serverProcess.StandardInput.BaseStream.Write(sendMeg, 0, sendMeg.Length);
-                    serverProcess.StandardInput.WriteLine("");
+                    lock (serverProcess.StandardInput)
+                    {
+                        serverProcess.StandardInput.BaseStream.Write(sendMeg, 0, sendMeg.Length);
+                        serverProcess.StandardInput.WriteLine("");
+                    }
                 }
             }
             else
@@ -289,7 +297,7 @@ namespace BDS控制面板2.Cs
                     {
                         while (GetBDSrunning)
                         {
-
+                            Thread.Sleep(100);
                         }
                         closed = true;
                         main.control_User.StartButton.Dispatcher.Invoke(new Action(() => 
@@ -321,9 +329,10 @@ namespace BDS控制面板2.Cs
                     closed = true;
                     closing = false;
                 });
-                // With wait true the calling thread stays here until a worker sets closed; Restart
-                // depends on this so that Start only runs after the old process has gone.
-                while (wait && !closed) { }//可等待进行，可无视退出进行
+                // With wait true the calling thread stays here, looking every 100 ms, until a worker
+                // sets closed; Restart depends on this so that Start only runs after the old
+                // process has gone.
+                while (wait && !Volatile.Read(ref closed)) Thread.Sleep(100);//可等待进行，可无视退出进行
             }
             catch (Exception ex)
             {
@@ -382,16 +391,18 @@ namespace BDS控制面板2.Cs
             else if (info.Contains("Version"))
             {
                 ServerVersion = new Version(info.Split(new string[] { "Version" }, StringSplitOptions.None)[1].Trim());
-                if (ServerVersion.Major != ModVersion.Major || ServerVersion.Minor != ModVersion.Minor
-                    || ServerVersion.Build != ModVersion.Build)
+                // Without the mod no ModVersion is printed, and there is nothing to compare.
+                if (ModVersion != null && (ServerVersion.Major != ModVersion.Major || ServerVersion.Minor != ModVersion.Minor
+                    || ServerVersion.Build != ModVersion.Build))
                 {
                     // On a mismatch the panel is reset and Closed is set first, so the exit events
-                    // from the kills below are ignored; StopID 1 marks the stop as planned.
+                    // from the kills below are ignored; StopID 1 marks the stop as planned. A server
+                    // process not yet captured, or already gone, is not killed.
                     ClosePanelShow();
                     Closed = true;
                     StopID = 1;
                     Log.Error(main, $"服务端版本({ServerVersion.ToString()})与插件版本({ModVersion.ToString()})不符，服务器启动失败");
-                    if (ServerControl.IsPointServer(main.BDSTypeID, BDSType.bds, BDSType.ez)) BDSserver.Kill();
+                    if (ServerControl.IsPointServer(main.BDSTypeID, BDSType.bds, BDSType.ez) && BDSserver != null && !BDSserver.HasExited) BDSserver.Kill();
                     serverProcess.Kill();
                     return true;
                 }
@@ -486,7 +497,8 @@ namespace BDS控制面板2.Cs
         private void OnDataReceived(object sender, DataReceivedEventArgs e)
         {
             // Runs on the process reader thread once per output line. Order matters: the Closed
-            // gate, empty lines, startup messages, start failure, '#' commands, '{' lines, [BX]
+            // gate, empty lines, startup messages (not '{' or [BX] lines, whose text is the
+            // players'), start failure, '#' commands, '{' lines, [BX]
             // lines, joins, leaves and then other lines. Every path that does not return ends in
             // the last LogAdd, and exceptions are logged rather than thrown.
             try
@@ -494,16 +506,16 @@ namespace BDS控制面板2.Cs
                 if (Closed) return;     //判定监控器是否关闭【取消查看后台输出】
                 string info = e.Data;
                 if (string.IsNullOrEmpty(info)) return;  //防止空信息
-                if (ServerStartingMeg(info)) return;
+                if (info[0] != '{' && !info.Contains("[BX]") && ServerStartingMeg(info)) return;
                 if (info.Contains("can't start server"))   //服务器启动过程中
                 {
                     TitleInfo(main.GetObject("服务器启动失败"));
                     // A start failure that also lacks a log file stops the loader without waiting,
-                    // asks for the server process to be ended by hand and restores the start
-                    // button text.
+                    // as a planned stop so that it is not restarted, asks for the server process
+                    // to be ended by hand and restores the start button text.
                     if (info.Contains("NO LOG FILE!"))
                     {
-                        Stop();
+                        Stop(1);
                         MessageBox.Show("请在任务管理器手动关闭bedrock_server.exe", "错误:服务器启动失败", MessageBoxButton.OK, MessageBoxImage.Hand);
                         Action CloseLoading = new Action(() =>
                         {
@@ -727,38 +739,41 @@ namespace BDS控制面板2.Cs
         {
             // GetProcessesByName wants the name without ".exe", hence the strip. The search runs
             // on a pool thread: it stops quietly if the loader exits, and after five failed
-            // 5-second polls the next failure kills the loader and calls Start again.
+            // 5-second polls the next failure kills the loader and calls Start again, whose own
+            // search takes over. Only a server started from this panel's .bds folder is looked
+            // for, so a copy elsewhere is neither waited on nor captured.
             string exeName = ServerExE.GetName(main.BDSTypeID);
             exeName = exeName.Replace(".exe", string.Empty);
+            Process[] FindServer() => Process.GetProcessesByName(exeName).Where(process =>
+                process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\" + exeName + ".exe").ToArray();
             ThreadPool.QueueUserWorkItem((object Catch) =>
             {
                 //抓取BDSProcess
-                Process[] processes = Process.GetProcessesByName(exeName);  //寻找BDS进程实例列表
+                Process[] processes = FindServer();  //寻找BDS进程实例列表
                 int num = 0;
                 while (processes.Length < 1)
                 {
                     Thread.Sleep(5000);
-                    processes = Process.GetProcessesByName(exeName);  //寻找BDS进程实例列表
+                    processes = FindServer();  //寻找BDS进程实例列表
                     if (!GetBDSrunning) return;
                     if (num >= 5)
                     {
                         BDSInfo = "抓取BDS进程失败，尝试重启";
                         if (GetBDSrunning) serverProcess.Kill();
                         Start();
-                        continue;
+                        return;
                     }
                     ++num;
                 }
                 //BDS存在其他复制源进程，以文件路径区分
                 foreach (Process process in processes)
                 {
-                    // For bds and ez one of the two type tests always holds, so every listed
-                    // process is assigned and the last one wins.
-                    if (main.BDSTypeID == BDSType.bds || process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server.exe")  //寻找路径属于服务器文件夹的进程
+                    // Each type captures only its own executable in the .bds folder.
+                    if (main.BDSTypeID == BDSType.bds && process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server.exe")  //寻找路径属于服务器文件夹的进程
                     {
                         BDSserver = process;    //原生BDS
                     }
-                    else if (main.BDSTypeID == BDSType.ez || process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server_mod.exe")  //寻找路径属于服务器文件夹的进程
+                    else if (main.BDSTypeID == BDSType.ez && process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server_mod.exe")  //寻找路径属于服务器文件夹的进程
                     {
                         BDSserver = process;
                     }
@@ -801,8 +816,9 @@ namespace BDS控制面板2.Cs
             // Raised by the loader's and, for bds and ez, the server's Exited event, so it can run
             // twice for one shutdown; it checks both HasExited flags to tell the cases apart.
             // StopID 1 means planned and resets the panel, while StopID 0 means unplanned and
-            // clears the processes before Start runs again.
-            if (Closed) return;
+            // clears the processes before Start runs again. Exits of processes that a later Start
+            // has replaced belong to the previous run and are ignored.
+            if (Closed || (sender != serverProcess && sender != BDSserver)) return;
             if(ServerControl.IsPointServer(main.BDSTypeID, BDSType.bds, BDSType.ez))
             {
                 if (BDSserver != null)  //当抓捕到的BDS加载器进程引用存在 添加空值判断
@@ -820,7 +836,8 @@ namespace BDS控制面板2.Cs
                             StopID = 0;
                         }
                         //情况1.2 BDS&加载器异常同时退出
-                        else if (StopID == 0)
+                        // Only the loader's event restarts, so one crash starts one new loader.
+                        else if (StopID == 0 && sender == serverProcess)
                         {
                             if (Closed) return;
                             BDSInfo = "BDS及加载器非计划内关闭，可能崩溃，尝试重启";
