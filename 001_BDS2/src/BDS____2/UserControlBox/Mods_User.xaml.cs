@@ -40,6 +40,7 @@ namespace BDS控制面板2.UserControlBox
         {
             InitializeComponent();
             this.main = main;
+            GetFile();
             GetModsFile();
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -64,9 +65,9 @@ namespace BDS控制面板2.UserControlBox
                 foreach (string file in open.FileNames)
                 {
                     string name;
-                    // A path goes to the DLL folder when ".dll" appears anywhere in it, not only
-                    // as the extension; every other file goes to the JS folder.
-                    if (file.Contains(".dll"))
+                    // A file whose extension is ".dll", in any case, goes to the DLL folder; every
+                    // other file goes to the JS folder.
+                    if (Path.GetExtension(file).Equals(".dll", StringComparison.OrdinalIgnoreCase))
                         name = dllinfo;
                     else
                         name = jsinfo;
@@ -83,7 +84,15 @@ namespace BDS控制面板2.UserControlBox
                         // refresh.
                         if (MessageBox.Show(info.Name + "已存在,是否替换？", "提示", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) == MessageBoxResult.Cancel)
                             return;
-                        File.Copy(file, name + "\\" + info.Name, true);
+                        // The existing file may be locked, as by the running server.
+                        try
+                        {
+                            File.Copy(file, name + "\\" + info.Name, true);
+                        }
+                        catch (Exception error)
+                        {
+                            MessageBox.Show(error.ToString());
+                        }
                         continue;
 
                     }
@@ -210,6 +219,7 @@ namespace BDS控制面板2.UserControlBox
             else if (IsPointServer(main.BDSTypeID, BDSType.define) && !string.IsNullOrEmpty(main.panel.GetDllFile))
             {
                 dllinfo = modsinfo + main.panel.GetDllFile;
+                jsinfo = modsinfo + ".mods\\js";
             }
             else
             {
