@@ -83,7 +83,8 @@ namespace BDS控制面板2.UserControlBox
             {
                 // The backup runs before Next moves on, so each scheduled time triggers once.
                 main.BDSBackup();
-                Next = GetNextTime(e.SignalTime);
+                // Worked out on the UI thread, where the list is added to, deleted from and sorted.
+                Next = Dispatcher.Invoke(() => GetNextTime(e.SignalTime));
             }
         }//计时器主体
 
@@ -111,7 +112,7 @@ namespace BDS控制面板2.UserControlBox
 
         /// <summary>
         /// This counts main.TimeDown down by one each second without end. Only the Abort in
-        /// TimeSave_Click stops it.
+        /// TimeSave_Click stops it, or the panel's exit, since it runs in the background.
         /// </summary>
         private void Timer()
         {
@@ -244,14 +245,14 @@ namespace BDS控制面板2.UserControlBox
                 main.TimerState = -1;
             }
             catch (Exception) { }
-            // The input is in minutes. Empty text throws here outside the try block.
-            int newT = Convert.ToInt32(TimeSet.Text);
+            // The input is in minutes. Empty text counts as 0, which leaves the countdown off.
+            int.TryParse(TimeSet.Text, out int newT);
             if (newT >= 10)
             {
                 // Minutes become seconds, so 15 gives 900. Values 1 to 9 are rejected, but the old
                 // countdown has already been stopped above.
                 main.TimeChane = newT * 60;
-                thread = new Thread(Timer);
+                thread = new Thread(Timer) { IsBackground = true };
                 thread.Start();
                 main.TimerState = 0;
             }
