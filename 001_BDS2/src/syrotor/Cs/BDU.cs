@@ -81,6 +81,9 @@ namespace syrotor.Cs
                 // The message box runs on a pool thread so this thread is not held until the user
                 // closes it.
                 ThreadPool.QueueUserWorkItem(Error2 => MessageBox.Show("请将下列信息截图反馈制作者\n" + Error.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error));
+                // The controls come back, and a server that was running is started again.
+                main.control_User.ControlGrid.Dispatcher.Invoke(new Action(() => main.control_User.ControlGrid.IsEnabled = true));
+                if (RuningStatus) main.server.Start();
                 Backuping = false;
                 return false;
             }
@@ -99,7 +102,8 @@ namespace syrotor.Cs
         }
 
         /// <summary>
-        /// Shows "备份中" in CDisplay while AutoBackupBy7z runs, then restores the unit text.
+        /// Shows "备份中" in CDisplay while AutoBackupBy7z runs, then restores the unit text and
+        /// logs success; a backup that failed returns false.
         /// </summary>
         public bool ManuBackupBy7z()
         {
@@ -109,7 +113,8 @@ namespace syrotor.Cs
             BDSInfo = "启动自动备份程序";
             try
             {
-                AutoBackupBy7z();
+                // A 7-Zip that could not be started has already been reported there.
+                if (!AutoBackupBy7z()) return false;
             }catch(Exception Error)
             {
                 BDSInfo = "备份失败";
