@@ -55,9 +55,9 @@ namespace BDS控制面板2.Cs
             {
                 case LogMegID.System:
                     {
-                        // System lines are built on a pool thread and then marshalled to the UI
-                        // thread, so the caller does not wait for the console box.
-                        ThreadPool.QueueUserWorkItem(new WaitCallback((object Co) =>
+                        // System lines are queued to the UI thread in the order they are logged,
+                        // so the caller does not wait for the console box.
+                        main.cmd_User.CmdBox.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             // Inner line breaks are removed, so each entry takes exactly one line
                             // in the console.

@@ -19,7 +19,7 @@ namespace syrotor.Cs
                 {
                     if (line[0] == '#')//标记位。
                         continue;
-                    string[] keys = line.Split('=');
+                    string[] keys = line.Split(new[] { '=' }, 2);
                     if (keys[0] == key)
                         return keys[1];
                 }

@@ -53,6 +53,7 @@ namespace syrotor.Cs.PPF
                         MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
+                sr.Close();
             }
         }
 
