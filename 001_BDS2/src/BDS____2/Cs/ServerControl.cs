@@ -768,12 +768,13 @@ namespace BDS控制面板2.Cs
                 //BDS存在其他复制源进程，以文件路径区分
                 foreach (Process process in processes)
                 {
-                    // Each type captures only its own executable in the .bds folder.
-                    if (main.BDSTypeID == BDSType.bds && process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server.exe")  //寻找路径属于服务器文件夹的进程
+                    // For bds and ez one of the two type tests always holds, so every listed
+                    // process is assigned and the last one wins.
+                    if (main.BDSTypeID == BDSType.bds || process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server.exe")  //寻找路径属于服务器文件夹的进程
                     {
                         BDSserver = process;    //原生BDS
                     }
-                    else if (main.BDSTypeID == BDSType.ez && process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server_mod.exe")  //寻找路径属于服务器文件夹的进程
+                    else if (main.BDSTypeID == BDSType.ez || process.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server_mod.exe")  //寻找路径属于服务器文件夹的进程
                     {
                         BDSserver = process;
                     }
