@@ -866,7 +866,7 @@ namespace BDS控制面板2
                                         + $"当前玩家数量: {PlayerNum}\n"
                                         + $"CPU使用率: {Convert.ToInt32(computer.CpuLoad)}%\n"
                                         + $"内存使用率: {Convert.ToInt32(computer.RamLoad)}%\n"
-                                        + $"服务器运行时间: {Minute.SecontToTime(Convert.ToInt32(server.ServerThrowTime.TotalSeconds))}";
+                                        + $"服务器运行时间: {Minute.SecontToTime(Convert.ToInt32(server.ServerRunTime.TotalSeconds))}";
                                 }
                                 break;
                             case "玩家列表":

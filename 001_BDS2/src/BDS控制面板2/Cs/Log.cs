@@ -100,10 +100,10 @@ namespace BDS控制面板2.Cs
             ReLog(panel?ImgTime + " " + info: info, logID);
             ShLog(main, info, logID, color, panel);
         }
-        public static void LogAdd(MainWindow main, string info, List<string> ShieldingWorlds, LogMegID logID, Color color, bool panel = false)
+        public static void LogAdd(MainWindow main, string info, List<string> ShieldingWords, LogMegID logID, Color color, bool panel = false)
         {
             if (string.IsNullOrEmpty(info)) return;
-            if(IsSlWorld(info, ShieldingWorlds)) return;
+            if(IsShielded(info, ShieldingWords)) return;
             LogAdd(main,info, logID, color,panel);
         }
 
@@ -115,13 +115,13 @@ namespace BDS控制面板2.Cs
         /// <summary>
         /// Matches are case-insensitive substrings, and an empty list never mutes anything.
         /// </summary>
-        private static bool IsSlWorld(string info, List<string> ShieldingWorlds)
+        private static bool IsShielded(string info, List<string> ShieldingWords)
         {
-            if(ShieldingWorlds.Count > 0)
+            if(ShieldingWords.Count > 0)
             {
-                foreach(string world in ShieldingWorlds)
+                foreach(string word in ShieldingWords)
                 {
-                    if (info.ToLower().Contains(world.ToLower())) return true;
+                    if (info.ToLower().Contains(word.ToLower())) return true;
                 }
             }
             return false;

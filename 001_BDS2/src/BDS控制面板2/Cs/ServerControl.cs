@@ -51,8 +51,7 @@ namespace BDS控制面板2.Cs
             {
                 try
                 {
-                    bool BDSproxy = serverProcess.HasExited;
-                    return !BDSproxy;
+                    return !serverProcess.HasExited;
                 }
                 catch (Exception)
                 {
@@ -61,19 +60,17 @@ namespace BDS控制面板2.Cs
             }
         }
         //获取服务端启动时间
-        public TimeSpan ServerThrowTime
+        public TimeSpan ServerRunTime
         {
             // Elapsed time since the launched process started, so a process started 90 seconds ago
             // gives 00:01:30; it reads serverProcess directly, so it must not be used before
             // Start.
             get
             {
-                DateTime thisTime = DateTime.Now;
-                DateTime serverTime = serverProcess.StartTime;
-                return thisTime - serverTime;
+                return DateTime.Now - serverProcess.StartTime;
             }
         }
-        private string Starup = AppDomain.CurrentDomain.BaseDirectory;  //初始目录
+        private string Startup = AppDomain.CurrentDomain.BaseDirectory;  //初始目录
         private string McModDll = AppDomain.CurrentDomain.BaseDirectory + @"\.ModDll\MCDllInject.exe";    //获取加载器路径
         private string BdsFile = AppDomain.CurrentDomain.BaseDirectory + @".bds\bedrock_server.exe";    //获取BDS路径
         /// <summary>
@@ -98,7 +95,7 @@ namespace BDS控制面板2.Cs
         /// One keyword per line from SlWorlds.txt, loaded by Start on a pool thread and handed to
         /// Log.LogAdd for general output lines; a missing file keeps the previous list.
         /// </summary>
-        private List<string> ShieldingWorlds = new List<string>();  //屏蔽的关键字
+        private List<string> ShieldingWords = new List<string>();  //屏蔽的关键字
         /// <summary>
         /// Starts true and is cleared by Start; while true, OnDataReceived drops every line and
         /// Bds_Exited ignores exits. A planned shutdown or a version mismatch sets it again.
@@ -129,14 +126,14 @@ namespace BDS控制面板2.Cs
         {
             // Returned to the caller: true only when launching throws Win32Exception; both success
             // and an error while choosing the loader arguments give false.
-            bool isHuoQuQuanXian = false;
+            bool startFailed = false;
             // The keyword list is read off the calling thread, so the first output lines may be
             // logged before it is replaced.
             ThreadPool.QueueUserWorkItem((object SW) =>
             {
                 if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + @".ModDll\SlWorlds.txt"))
                 {
-                    ShieldingWorlds = new List<string>(File.ReadAllLines(AppDomain.CurrentDomain.BaseDirectory + @".ModDll\SlWorlds.txt"));
+                    ShieldingWords = new List<string>(File.ReadAllLines(AppDomain.CurrentDomain.BaseDirectory + @".ModDll\SlWorlds.txt"));
                 }
             });
             // Cleared before launch so that the first output lines and any early exit are handled.
@@ -205,11 +202,11 @@ namespace BDS控制面板2.Cs
                 {
                     // The loader runs from .mods so that the relative "..\.bds\" and ".\dll" in
                     // DllMeg resolve from there.
-                    serverProcess.StartInfo.WorkingDirectory = Starup + @"\.mods";    //相对路径修改为.mods/
+                    serverProcess.StartInfo.WorkingDirectory = Startup + @"\.mods";    //相对路径修改为.mods/
                 }
                 else  //如果是BDS内置加载器
                 {
-                    serverProcess.StartInfo.WorkingDirectory = Starup + @"\.bds";    //相对路径修改为.bds/
+                    serverProcess.StartInfo.WorkingDirectory = Startup + @"\.bds";    //相对路径修改为.bds/
                 }
                 serverProcess.Start();
                 // Begins asynchronous line reading, raising OnDataReceived once per line off the
@@ -222,7 +219,7 @@ namespace BDS控制面板2.Cs
             catch (System.ComponentModel.Win32Exception )
             {
                 MessageBox.Show("启动项丢失", "错误", MessageBoxButton.OK, MessageBoxImage.Hand);
-                isHuoQuQuanXian = true;
+                startFailed = true;
             }
             finally
             {
@@ -231,7 +228,7 @@ namespace BDS控制面板2.Cs
                 if (ServerControl.IsPointServer(main.BDSTypeID, BDSType.bds, BDSType.ez))
                     CatchBDS();
             }
-            return isHuoQuQuanXian;
+            return startFailed;
         }
         /* 给服务器发送命令 */
         public string sendCommand(string cmd)
@@ -417,18 +414,18 @@ namespace BDS控制面板2.Cs
             }
             else if (info.Contains("Game mode"))
             {
-                string Level_Name = info.Split(new string[] { "Game mode:" }, StringSplitOptions.None)[1].Trim();
-                megInfo = $"游戏模式: {Level_Name}";
+                string value = info.Split(new string[] { "Game mode:" }, StringSplitOptions.None)[1].Trim();
+                megInfo = $"游戏模式: {value}";
             }
             else if (info.Contains("Difficulty"))
             {
-                string Level_Name = info.Split(new string[] { "Difficulty:" }, StringSplitOptions.None)[1].Trim();
-                megInfo = $"游戏难度: {Level_Name}";
+                string value = info.Split(new string[] { "Difficulty:" }, StringSplitOptions.None)[1].Trim();
+                megInfo = $"游戏难度: {value}";
             }
             else if (info.Contains("Session ID"))
             {
-                string Level_Name = info.Split(new string[] { "Session ID" }, StringSplitOptions.None)[1].Trim();
-                megInfo = $"会话ID: {Level_Name}";
+                string value = info.Split(new string[] { "Session ID" }, StringSplitOptions.None)[1].Trim();
+                megInfo = $"会话ID: {value}";
             }
             else if (info.Contains("opening worlds"))
             {
@@ -438,13 +435,13 @@ namespace BDS控制面板2.Cs
             else if (info.Contains("IPv4 supported"))
             {
                 // E.g. "IPv4 supported, port: 19132" gives "19132".
-                string Level_Name = info.Split(new string[] { "port:" }, StringSplitOptions.None)[1].Trim();
-                megInfo = $"IPv4端口: {Level_Name}";
+                string value = info.Split(new string[] { "port:" }, StringSplitOptions.None)[1].Trim();
+                megInfo = $"IPv4端口: {value}";
             }
             else if (info.Contains("IPv6 supported"))
             {
-                string Level_Name = info.Split(new string[] { "port:" }, StringSplitOptions.None)[1].Trim();
-                megInfo = $"IPv6端口: {Level_Name}";
+                string value = info.Split(new string[] { "port:" }, StringSplitOptions.None)[1].Trim();
+                megInfo = $"IPv6端口: {value}";
             }
             else if (info.Contains("Server started"))
             {
@@ -652,7 +649,7 @@ namespace BDS控制面板2.Cs
                         // E.g. "There are 3/10 players online:" keeps "There are 3", and its
                         // digits give 3; "目前有 12/20 个玩家在线" gives 12. No digits leaves "", and the
                         // conversion error is logged.
-                        if ((info.Contains("目前有") || info.Contains("There are")))     //目前连接数显示
+                        if (info.Contains("目前有") || info.Contains("There are"))     //目前连接数显示
                         {
                             try
                             {
@@ -674,7 +671,7 @@ namespace BDS控制面板2.Cs
                 }
                 // Every path that did not return ends here, passing the keyword list along with
                 // the line.
-                Log.LogAdd(main, info, ShieldingWorlds, LogMegID.System, Color.FromArgb(0x64, 0xff, 0xff, 0xff), false);
+                Log.LogAdd(main, info, ShieldingWords, LogMegID.System, Color.FromArgb(0x64, 0xff, 0xff, 0xff), false);
             }
             catch (Exception Ex)
             {
@@ -973,9 +970,7 @@ namespace BDS控制面板2.Cs
         public static string ToJsonMeg(string meg)
         {
             // E.g. "hi" gives {"rawtext":[{"text":"hi"}]}; the text is inserted as is.
-            string text;
-            text = "{\"rawtext\":[{\"text\":\"" + meg + "\"}]}";
-            return text;
+            return "{\"rawtext\":[{\"text\":\"" + meg + "\"}]}";
         }
         //获取Dll扫描列表
         private List<string> GetDllsList()
@@ -999,38 +994,37 @@ namespace BDS控制面板2.Cs
             ThreadPool.QueueUserWorkItem((object p) =>
             {
                 int Port = 0;
-                string intranetIP = null;
+                string ip = null;
                 try
                 {
                     if (Convert.ToBoolean(main.ServerNumGet(syrotor.UserType.ServerTypeID.AutoIP)))
                     {
-                        intranetIP = BrainIP.GetPublicIP();
-                        Port = BrainIP.GetBDSPort(Starup + @".bds\server.properties");
+                        ip = BrainIP.GetPublicIP();
+                        Port = BrainIP.GetBDSPort(Startup + @".bds\server.properties");
                     }
                     else
                     {
-                        intranetIP = main.publicIP.ip;
+                        ip = main.publicIP.ip;
                         Port = main.publicIP.port;
                     }
-                    Dictionary<string, object> catAPI = PelroLor.CatApi.JsonToString(PelroLor.CatApi.GetCatJson(intranetIP, Port));
-                    object oo;
-                    catAPI.TryGetValue("status", out oo);
+                    Dictionary<string, object> catAPI = PelroLor.CatApi.JsonToString(PelroLor.CatApi.GetCatJson(ip, Port));
+                    object status;
+                    catAPI.TryGetValue("status", out status);
                     // Only an "online" status updates PlayerNum; showPanel additionally logs max
                     // players and delay, or the unreachable-port hint.
-                    if (oo.ToString() == "online")
+                    if (status.ToString() == "online")
                     {
-                        object ob;
-                        catAPI.TryGetValue("online", out ob);
+                        object online;
                         object max;
                         object delay;
                         catAPI.TryGetValue("delay", out delay);
-                        catAPI.TryGetValue("online", out ob);
+                        catAPI.TryGetValue("online", out online);
                         catAPI.TryGetValue("max", out max);
                         if (showPanel)
                         {
                             Log.LogAdd(main, $"最大人数: {max}\t连接延迟: {delay}ms", LogMegID.System, Color.FromRgb(255, 255, 255), true);
                         }
-                        main.PlayerNum = Convert.ToInt32(ob);
+                        main.PlayerNum = Convert.ToInt32(online);
                     }
                     else
                     {
