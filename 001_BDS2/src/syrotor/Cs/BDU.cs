@@ -20,15 +20,15 @@ namespace syrotor.Cs
         /// </summary>
         private string NowTime => DateTime.Now.ToString("yyyy-MM-dd") + "-" + DateTime.Now.Hour.ToString() + "-" + DateTime.Now.Minute.ToString() + "-" + DateTime.Now.Second.ToString();
 
-        private string Starup = AppDomain.CurrentDomain.BaseDirectory + ".ModDll\\7z.exe";
+        private string SevenZip = AppDomain.CurrentDomain.BaseDirectory + ".ModDll\\7z.exe";
 
-        private string gameWords = AppDomain.CurrentDomain.BaseDirectory + "\\.bds\\worlds";
+        private string gameWorlds = AppDomain.CurrentDomain.BaseDirectory + "\\.bds\\worlds";
 
         /// <summary>
         /// The trailing backslash lets the timestamp and ".7z" be appended directly as the file
         /// name.
         /// </summary>
-        private string backWords = AppDomain.CurrentDomain.BaseDirectory + "\\.world\\";
+        private string backupWorlds = AppDomain.CurrentDomain.BaseDirectory + "\\.world\\";
 
         /// <summary>
         /// Set for the whole duration of either backup method and cleared on each return path.
@@ -65,14 +65,14 @@ namespace syrotor.Cs
             BDSInfo = "自动备份开始";
             try
             {
-                ProcessStartInfo p2 = new ProcessStartInfo()
+                ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false,
-                    FileName = Starup,
-                    Arguments = "a -t7z \"" + backWords + NowTime + ".7z\" \"" + gameWords + "\" -r -mx=9 -m0=LZMA2 -ms=10m -mf=on -mhc=on -mmt=on"
+                    FileName = SevenZip,
+                    Arguments = "a -t7z \"" + backupWorlds + NowTime + ".7z\" \"" + gameWorlds + "\" -r -mx=9 -m0=LZMA2 -ms=10m -mf=on -mhc=on -mmt=on"
                 };
-                p.StartInfo = p2;
+                p.StartInfo = startInfo;
                 p.Start();
             }
             catch (Exception Error)
@@ -211,11 +211,11 @@ namespace syrotor.Cs
     {
         private static string NowTime => DateTime.Now.ToString("yyyy-MM-dd") + "-" + DateTime.Now.Hour.ToString() + "-" + DateTime.Now.Minute.ToString() + "-" + DateTime.Now.Second.ToString();
 
-        private static string Starup = AppDomain.CurrentDomain.BaseDirectory + ".ModDll\\7z.exe";
+        private static string SevenZip = AppDomain.CurrentDomain.BaseDirectory + ".ModDll\\7z.exe";
 
-        private static string gameWords = AppDomain.CurrentDomain.BaseDirectory + "\\.bds\\worlds";
+        private static string gameWorlds = AppDomain.CurrentDomain.BaseDirectory + "\\.bds\\worlds";
 
-        private static string backWords = AppDomain.CurrentDomain.BaseDirectory + "\\.world\\";
+        private static string backupWorlds = AppDomain.CurrentDomain.BaseDirectory + "\\.world\\";
 
         /// <summary>
         /// Scratch folder. It is emptied before each copy and again after a successful archive.
@@ -228,8 +228,7 @@ namespace syrotor.Cs
         public static BackUpRunning HotBackUP()
         {
             Process p = new Process();
-            BackUpRunning Y;
-            Y = new BackUpRunning();
+            BackUpRunning result = new BackUpRunning();
             try
             {
                 if (Directory.Exists(TempFile) == false)
@@ -244,44 +243,44 @@ namespace syrotor.Cs
                 }
                 // The copy ends up in TempFile\worlds, which is the exact path handed to 7-Zip
                 // below.
-                CopyFolder(gameWords, TempFile);
-                ProcessStartInfo p2 = new ProcessStartInfo()
+                CopyFolder(gameWorlds, TempFile);
+                ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false,
-                    FileName = Starup,
-                    Arguments = "a -t7z \"" + backWords + NowTime + ".7z\" \"" + TempFile + "worlds\" -r -mx=9 -m0=LZMA2 -ms=10m -mf=on -mhc=on -mmt=on"
+                    FileName = SevenZip,
+                    Arguments = "a -t7z \"" + backupWorlds + NowTime + ".7z\" \"" + TempFile + "worlds\" -r -mx=9 -m0=LZMA2 -ms=10m -mf=on -mhc=on -mmt=on"
                 };
-                p.StartInfo = p2;
+                p.StartInfo = startInfo;
                 p.Start();
                 p.WaitForExit();
-                Y.status = true;
+                result.status = true;
                 // e is also set on success, so callers can read e.Message without checking for
                 // null.
-                Y.e = new Exception("No Error");
+                result.e = new Exception("No Error");
                 DeleteDir(TempFile);
             }catch(Exception Error)
             {
-                Y.e = Error;
-                Y.status = false;
+                result.e = Error;
+                result.status = false;
                 try
                 {
                     // Kill throws if the process never started or has already exited. That is
-                    // swallowed so Y keeps the original error.
+                    // swallowed so result keeps the original error.
                     p.Kill();
                 }catch
                 {
 
                 }
             }
-            return Y;
+            return result;
         }
         /// <summary>
         /// Deletes everything inside strPath but keeps the folder itself.
         /// </summary>
         static void DeleteDir(string strPath)
         {
-            strPath = strPath.Trim().ToString();
+            strPath = strPath.Trim();
             if (Directory.Exists(strPath))
             {
                 string[] strDirs = Directory.GetDirectories(strPath);
@@ -328,13 +327,13 @@ namespace syrotor.Cs
 
                 else // 否则直接Copy文件
                 {
-                    string srcfileName = Path.Combine(destfolderdir, Path.GetFileName(file));
+                    string destFileName = Path.Combine(destfolderdir, Path.GetFileName(file));
                     if (!Directory.Exists(destfolderdir))
                     {
                         Directory.CreateDirectory(destfolderdir);
                     }
 
-                    File.Copy(file, srcfileName);
+                    File.Copy(file, destFileName);
                 }
             }
 
