@@ -52,7 +52,7 @@ namespace BDS控制面板2
         //最新发布的面板版本
         public System.Version newVersion;
         //备份模式标识
-        public bool backuping = false;
+        public bool backupMode = false;
         //备份中标识
         public bool BackUping = false;
         public string worldinfo = AppDomain.CurrentDomain.BaseDirectory + ".world\\";
@@ -163,7 +163,7 @@ namespace BDS控制面板2
                 timer = value;
                 control_User.CDisplay.Dispatcher.Invoke(new Action(() =>
                 {
-                    control_User.CDisplay.Content = Minute.SecontToTime(timer);
+                    control_User.CDisplay.Content = Minute.SecondToTime(timer);
                 }));
                 if (timer == 300)//5分钟
                 {
@@ -188,7 +188,7 @@ namespace BDS控制面板2
                 }
             }
         }
-        public int TimeChane
+        public int TimeChange
         {
             set
             {
@@ -692,7 +692,7 @@ namespace BDS控制面板2
             {
                 control_User.CDisplay.Content = this.TryFindResource("单位").ToString();
             }));
-            FileUser.BcakupWordsDelate(this, MaxSaveWords);
+            FileUser.BackupWorldsDelete(this, MaxSaveWords);
             BackUping = false;
         }
 
@@ -866,7 +866,7 @@ namespace BDS控制面板2
                                         + $"当前玩家数量: {PlayerNum}\n"
                                         + $"CPU使用率: {Convert.ToInt32(computer.CpuLoad)}%\n"
                                         + $"内存使用率: {Convert.ToInt32(computer.RamLoad)}%\n"
-                                        + $"服务器运行时间: {Minute.SecontToTime(Convert.ToInt32(server.ServerRunTime.TotalSeconds))}";
+                                        + $"服务器运行时间: {Minute.SecondToTime(Convert.ToInt32(server.ServerRunTime.TotalSeconds))}";
                                 }
                                 break;
                             case "玩家列表":

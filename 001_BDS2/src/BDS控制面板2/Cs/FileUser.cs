@@ -46,7 +46,7 @@ namespace BDS控制面板2.Cs
         /// and deletes the older ones. For example, with 5 archives and SaveNum 2, the two oldest
         /// are deleted and three remain.
         /// </summary>
-        public static void BcakupWordsDelate(MainWindow main, int SaveNum = 0)
+        public static void BackupWorldsDelete(MainWindow main, int SaveNum = 0)
         {
             string path = main.worldinfo;
             string[] files = Directory.GetFiles(path, "*.7z", System.IO.SearchOption.TopDirectoryOnly);
@@ -60,13 +60,13 @@ namespace BDS控制面板2.Cs
             filepath = filepath.OrderBy(F => F.Value).ToDictionary(F => F.Key, F => F.Value);
             //移除
             int Num = 1 + SaveNum;
-            foreach (var varible in filepath)
+            foreach (var entry in filepath)
             {
                 // Num starts at SaveNum + 1 and rises once per deletion, so deleting stops when
                 // the kept count is reached.
                 if (Num >= files.Length) break;
                 Num++;
-                File.Delete(varible.Key);
+                File.Delete(entry.Key);
             }
         }
     }

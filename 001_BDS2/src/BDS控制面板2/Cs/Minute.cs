@@ -4,7 +4,7 @@ namespace BDS控制面板2.Cs
 {
     class Minute
     {
-        public static string SecontToTime(int second)
+        public static string SecondToTime(int second)
         {
             TimeSpan timeSpan = new TimeSpan(0, 0, second);
             // TotalHours is used, so hours go past 24. For example, 90061 seconds gives "25h 1m

@@ -241,7 +241,7 @@ namespace BDS控制面板2.UserControlBox
                 // The previous countdown thread is stopped first. On the first call thread is
                 // null, and the exception is swallowed.
                 thread.Abort();
-                main.backuping = false;
+                main.backupMode = false;
                 main.TimerState = -1;
             }
             catch (Exception) { }
@@ -251,7 +251,7 @@ namespace BDS控制面板2.UserControlBox
             {
                 // Minutes become seconds, so 15 gives 900. Values 1 to 9 are rejected, but the old
                 // countdown has already been stopped above.
-                main.TimeChane = newT * 60;
+                main.TimeChange = newT * 60;
                 thread = new Thread(Timer) { IsBackground = true };
                 thread.Start();
                 main.TimerState = 0;
@@ -276,7 +276,7 @@ namespace BDS控制面板2.UserControlBox
 
         private void DelateWorlds_Click(object sender, RoutedEventArgs e)
         {
-            FileUser.BcakupWordsDelate(main, 0);
+            FileUser.BackupWorldsDelete(main, 0);
         }//删除备份的按钮
         #endregion
         private string ChangeInfo(string info)

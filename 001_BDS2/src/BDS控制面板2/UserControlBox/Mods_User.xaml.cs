@@ -106,7 +106,7 @@ namespace BDS控制面板2.UserControlBox
                 return;
             UserControl_Loaded(sender, e);
         }
-        private void Dleate_Click(object sender, RoutedEventArgs e)
+        private void Delete_Click(object sender, RoutedEventArgs e)
         {
             Button button = (Button)sender;
             // ModinfoList is keyed by plugin file name, so the button's Tag text must match one of
@@ -189,7 +189,7 @@ namespace BDS控制面板2.UserControlBox
                 // apart.
                 Canvas.SetTop(Item.Value.getShowLabel, 10+ListNum*30);
                 // ModsList items are rebuilt on every load, so each button gets this handler once.
-                Item.Value.getButton.Click += Dleate_Click;
+                Item.Value.getButton.Click += Delete_Click;
                 显示.Children.Add(Item.Value.getButton);
                 显示.RegisterName(name + "b", Item.Value.getButton);
                 Canvas.SetLeft(Item.Value.getButton, 545);

@@ -31,7 +31,7 @@ namespace syrotor.Cs
             return null;
         }
 
-        public static string GelUrlAllText(string url)
+        public static string GetUrlAllText(string url)
         {
             return BackStage.Get(url);
         }

@@ -19,7 +19,7 @@ namespace syrotor.Cs
         public static string GetPanelNewestDownloadUrl =>
             NyanCloud.TryToFindKey(PanelVersionUrl, "url");
         public static string GetAnnouncement =>
-            NyanCloud.GelUrlAllText(AnnouncementUrl);
+            NyanCloud.GetUrlAllText(AnnouncementUrl);
 
     }
 }

@@ -15,9 +15,9 @@ namespace syrotor.UserType
     {
         string modsName;
         Label ShowName;
-        Label ShowTybe;
+        Label ShowType;
         string Type;
-        ButtonEx Dleate;
+        ButtonEx Delete;
         public ModsList(string modsName, string Type)
         {
             this.Type = Type;
@@ -30,7 +30,7 @@ namespace syrotor.UserType
             // "[EZ]  a.dll".
             ShowName.Content = name + modsName;
             ShowName.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
-            Dleate = new ButtonEx
+            Delete = new ButtonEx
             {
                 Width = 75,
                 Height = 19,
@@ -47,10 +47,10 @@ namespace syrotor.UserType
         /// <summary>
         /// A button assigned through the setter does not get a Tag from here.
         /// </summary>
-        public ButtonEx getButton { get => Dleate; set => Dleate = value; }
+        public ButtonEx getButton { get => Delete; set => Delete = value; }
 
         public string getType => Type; 
 
-        public Label getShowType => ShowTybe;
+        public Label getShowType => ShowType;
     }
 }
