@@ -249,7 +249,7 @@ namespace BDS控制面板2
                 for (int Num = 0; Num < this.ServerNum.Length; Num++)
                 {
                     if (Num < value.Length)
-                        this.ServerNum[Num] = Convert.ToInt32(value[Num]) - 48;
+                        this.ServerNum[Num] = value[Num] - '0';
                     else
                         this.ServerNum[Num] = 0;
                 }
@@ -407,7 +407,7 @@ namespace BDS控制面板2
                 #endregion
 
                 Array.Clear(ServerNum, 0, ServerNum.Length);
-                ServerNum[5] = 1;//初始化，状态查看默认为开启
+                ServerNum[(int)ServerTypeID.AutoIP] = 1;//初始化，状态查看默认为开启
                 //控制界面
                 control_User = new UserControlBox.Control_User(this);
                 //控制台界面
