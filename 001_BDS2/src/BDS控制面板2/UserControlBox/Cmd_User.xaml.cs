@@ -61,8 +61,7 @@ namespace BDS控制面板2.UserControlBox
         {
             // CmdBox_SizeChanged never reads its event args, so passing null is fine. It scrolls
             // the log to the end on load.
-            SizeChangedEventArgs sce = null;
-            CmdBox_SizeChanged(sender, sce);
+            CmdBox_SizeChanged(sender, null);
             main.EnumVisual(this, main.ViewColor);
         }
 

@@ -285,8 +285,7 @@ namespace BDS控制面板2.UserControlBox
             // with spaces stays one argument and cannot start a new console line. For example,
             // Steve "x becomes "Steve x". Null becomes "".
             string safe = (info ?? "").Replace("\"", "").Replace("\r", "").Replace("\n", "");
-            string result = "\"" + safe + "\"";
-            return result;
+            return "\"" + safe + "\"";
         }//GoagalMeg
 
         public SeriesCollection SeriesCollection { get; set; }

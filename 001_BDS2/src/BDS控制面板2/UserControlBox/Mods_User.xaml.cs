@@ -143,8 +143,8 @@ namespace BDS控制面板2.UserControlBox
                 for (int i = 0; i <= DllsInfo.Length - 1; i++)
                 {
                     FileInfo fileInfo = new FileInfo(DllsInfo[i]);
-                    ModsList Visual = new ModsList(fileInfo.Name, "Dll");
-                    DllList[DllsInfo[i]] = Visual;
+                    ModsList mod = new ModsList(fileInfo.Name, "Dll");
+                    DllList[DllsInfo[i]] = mod;
                     ModinfoList.Add(fileInfo.Name, DllsInfo[i]);
                     DllNum += 1;
                 }
@@ -155,8 +155,8 @@ namespace BDS控制面板2.UserControlBox
                 for (int i = 0; i <= JsesInfo.Length - 1; i++)
                 {
                     FileInfo fileInfo = new FileInfo(JsesInfo[i]);
-                    ModsList Visual = new ModsList(fileInfo.Name, "JS");
-                    JsList[JsesInfo[i]] = Visual;
+                    ModsList mod = new ModsList(fileInfo.Name, "JS");
+                    JsList[JsesInfo[i]] = mod;
                     ModinfoList.Add(fileInfo.Name, JsesInfo[i]);
                     JsNum += 1;
                 }

@@ -22,7 +22,7 @@ namespace BDS控制面板2.UserControlBox
             PlayerBox.ScrollToEnd();
             // At 20000 characters the whole box is cleared, and that raises this handler again
             // with empty text.
-            if ((PlayerBox.Text).Length >= 20000) PlayerBox.Text = null;
+            if (PlayerBox.Text.Length >= 20000) PlayerBox.Text = null;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace BDS控制面板2.UserControlBox
         private void MegBox_TextChanged(object sender, TextChangedEventArgs e = null)
         {
             MegBox.ScrollToEnd();
-            if ((MegBox.Text).Length >= 20000) MegBox.Text = null;
+            if (MegBox.Text.Length >= 20000) MegBox.Text = null;
         }
 
         private void MegSend_Click(object sender, RoutedEventArgs e)
