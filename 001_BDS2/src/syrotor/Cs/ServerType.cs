@@ -58,17 +58,17 @@ namespace syrotor.Cs
             try
             {
                 string filePath = AppDomain.CurrentDomain.BaseDirectory + ".bds\\";
-                foreach (string line in Filelist)
+                foreach (string file in Filelist)
                 {
-                    string display = filePath + line;
-                    if (System.IO.File.Exists(display) == false)
+                    string path = filePath + file;
+                    if (System.IO.File.Exists(path) == false)
                         return false;
 
                 }
-                foreach (string line2 in Folderlist)
+                foreach (string folder in Folderlist)
                 {
-                    string display = filePath + line2;
-                    if (System.IO.Directory.Exists(display) == false)
+                    string path = filePath + folder;
+                    if (System.IO.Directory.Exists(path) == false)
                         return false;
                 }
             }
@@ -105,16 +105,16 @@ namespace syrotor.Cs
         public static bool BDXFileExists()
         {
             string filePath = AppDomain.CurrentDomain.BaseDirectory + ".bds\\";
-            foreach (string line in Filelist)
+            foreach (string file in Filelist)
             {
-                string display = filePath + line;
-                if (System.IO.File.Exists(display) == false) return false;
+                string path = filePath + file;
+                if (System.IO.File.Exists(path) == false) return false;
 
             }
-            foreach (string line2 in Folderlist)
+            foreach (string folder in Folderlist)
             {
-                string display = filePath + line2;
-                if (System.IO.Directory.Exists(display) == false) return false;
+                string path = filePath + folder;
+                if (System.IO.Directory.Exists(path) == false) return false;
             }
             return true;
         }
@@ -137,16 +137,16 @@ namespace syrotor.Cs
         public static bool BDXCFileExists()
         {
             string filePath = AppDomain.CurrentDomain.BaseDirectory + ".bds\\";
-            foreach (string line in Filelist)
+            foreach (string file in Filelist)
             {
-                string display = filePath + line;
-                if (System.IO.File.Exists(display) == false) return false;
+                string path = filePath + file;
+                if (System.IO.File.Exists(path) == false) return false;
 
             }
-            foreach (string line2 in Folderlist)
+            foreach (string folder in Folderlist)
             {
-                string display = filePath + line2;
-                if (System.IO.Directory.Exists(display) == false) return false;
+                string path = filePath + folder;
+                if (System.IO.Directory.Exists(path) == false) return false;
             }
             return true;
         }
@@ -173,16 +173,16 @@ namespace syrotor.Cs
         public static bool EZFileExists()
         {
             string filePath = AppDomain.CurrentDomain.BaseDirectory + ".bds\\";
-            foreach (string line in Filelist)
+            foreach (string file in Filelist)
             {
-                string display = filePath + line;
-                if (System.IO.File.Exists(display) == false) return false;
+                string path = filePath + file;
+                if (System.IO.File.Exists(path) == false) return false;
 
             }
-            foreach (string line2 in Folderlist)
+            foreach (string folder in Folderlist)
             {
-                string display = filePath + line2;
-                if (System.IO.Directory.Exists(display) == false) return false;
+                string path = filePath + folder;
+                if (System.IO.Directory.Exists(path) == false) return false;
             }
             return true;
         }
@@ -227,15 +227,15 @@ namespace syrotor.Cs
         public static bool PanelFileExists()
         {
             string filePath = AppDomain.CurrentDomain.BaseDirectory;
-            foreach (string line in Folderlist)
+            foreach (string folder in Folderlist)
             {
-                string display = filePath + line;
-                if (System.IO.Directory.Exists(display) == false) return false;
+                string path = filePath + folder;
+                if (System.IO.Directory.Exists(path) == false) return false;
             }
-            foreach (string line in Filelist)
+            foreach (string file in Filelist)
             {
-                string display = filePath + line;
-                if (System.IO.File.Exists(display) == false) return false;
+                string path = filePath + file;
+                if (System.IO.File.Exists(path) == false) return false;
 
             }
             return true;
