@@ -653,16 +653,16 @@ namespace BDS控制面板2
         //杀死上次进程
         public void KillAllBDS()
         {
-            Process[] ProcessList = Process.GetProcessesByName("bedrock_server"); int ks = 0;
+            Process[] ProcessList = Process.GetProcessesByName("bedrock_server"); int killed = 0;
             foreach (Process TestProcess in ProcessList)
             {
                 if (TestProcess.MainModule.FileName == AppDomain.CurrentDomain.BaseDirectory + ".bds\\bedrock_server.exe")
                 {
-                    TestProcess.Kill(); ks++;
+                    TestProcess.Kill(); killed++;
                 }
             }
-            if (ks > 0) ThreadPool.QueueUserWorkItem(St =>
-               MessageBox.Show("为保障服务器的正常运行\n已关闭了之前在同目录开启的" + ks + "个BDS进程", "提示", MessageBoxButton.OK, MessageBoxImage.Information));
+            if (killed > 0) ThreadPool.QueueUserWorkItem(St =>
+               MessageBox.Show("为保障服务器的正常运行\n已关闭了之前在同目录开启的" + killed + "个BDS进程", "提示", MessageBoxButton.OK, MessageBoxImage.Information));
         }
 
         //存档压缩方法-------------开始

@@ -112,7 +112,7 @@ namespace BDS控制面板2.Cs
         /// </summary>
         public bool closing = false;
         //跳过日志头
-        private List<char> retStrings = new List<char>() { '*', '[' };
+        private List<char> skipHeads = new List<char>() { '*', '[' };
         //BDS进程状态显示
         private string BInfo = string.Empty;
 
@@ -354,14 +354,14 @@ namespace BDS控制面板2.Cs
         }
         /*私有方法工具*/
         //忽略加载器开启、bds加载器开启成功、tellraw等错误如果返回true
-        private bool RetString(string info)
+        private bool IsSkipped(string info)
         {
             // True for lines whose first character is '*' or '[' or that contain "NO LOG FILE",
             // e.g. "[INFO] Server started." gives true and the caller skips status parsing and
             // relaying. Needs a non-empty string, which OnDataReceived checks first.
-            foreach (char retString in retStrings)
+            foreach (char head in skipHeads)
             {
-                if (info[0] == retString)
+                if (info[0] == head)
                 {
                     return true;
                 }
@@ -640,7 +640,7 @@ namespace BDS控制面板2.Cs
                             });
                         }
                     }
-                    else if (!RetString(info))
+                    else if (!IsSkipped(info))
                     {
                         // SpMeg both classifies the line for main.MegSta and may send an
                         // announcement.

@@ -443,14 +443,14 @@ namespace BDS控制面板2.UserControlBox
             Storyboard storyboard = new Storyboard();
             // Each animation starts from the panel's current Canvas position, so a slide can
             // reverse one already in progress.
-            DoubleAnimation test = new DoubleAnimation(Canvas.GetLeft(ui), To.X, new Duration(time));
-            Storyboard.SetTarget(test, ui);
-            Storyboard.SetTargetProperty(test, new PropertyPath("(Canvas.Left)"));
-            storyboard.Children.Add(test);
-            test = new DoubleAnimation(Canvas.GetTop(ui), To.Y, new Duration(time));
-            Storyboard.SetTarget(test, ui);
-            Storyboard.SetTargetProperty(test, new PropertyPath("(Canvas.Top)"));
-            storyboard.Children.Add(test);
+            DoubleAnimation animation = new DoubleAnimation(Canvas.GetLeft(ui), To.X, new Duration(time));
+            Storyboard.SetTarget(animation, ui);
+            Storyboard.SetTargetProperty(animation, new PropertyPath("(Canvas.Left)"));
+            storyboard.Children.Add(animation);
+            animation = new DoubleAnimation(Canvas.GetTop(ui), To.Y, new Duration(time));
+            Storyboard.SetTarget(animation, ui);
+            Storyboard.SetTargetProperty(animation, new PropertyPath("(Canvas.Top)"));
+            storyboard.Children.Add(animation);
             storyboard.Begin();
         }//EZAni
 

@@ -91,17 +91,17 @@ namespace syrotor.Cs
         }
         private void FileWrite(List<string> lines)//写入名单
         {
-            List<string> Args = new List<string>();
+            List<string> encodedLines = new List<string>();
             foreach (string line in lines)
             {
                 // The UTC hour is padded to two digits (7 gives "07"), because FileRead drops
                 // exactly two characters. The same line therefore encodes differently at different
                 // hours.
-                string Start = Convert.ToBase64String(Encoding.UTF8.GetBytes(line))+ DateTime.UtcNow.Hour.ToString().PadLeft(2,'0');
-                Start=YuukaReverse(BackStage.StringToBinary(Start));
-                Args.Add(Start);
+                string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(line))+ DateTime.UtcNow.Hour.ToString().PadLeft(2,'0');
+                encoded=YuukaReverse(BackStage.StringToBinary(encoded));
+                encodedLines.Add(encoded);
             }
-            File.WriteAllLines(file, Args);
+            File.WriteAllLines(file, encodedLines);
         }
         /// <summary>
         /// Reversing twice gives back the input, which is how reading undoes writing.
