@@ -11,7 +11,7 @@ namespace AuthorizationForm
     public class Form : System.Windows.Forms.Form
     {
         private TextBox KeyBox = new TextBox { Location = new Point(12, 40), Width = 300 };
-        private Button Activate = new Button { Text = "激活", Location = new Point(320, 38), Width = 75 };
+        private Button ActivateButton = new Button { Text = "激活", Location = new Point(320, 38), Width = 75 };
 
         public Form()
         {
@@ -21,8 +21,8 @@ namespace AuthorizationForm
             StartPosition = FormStartPosition.CenterScreen;
             Controls.Add(new Label { Text = "请输入授权码：", Location = new Point(12, 12), AutoSize = true });
             Controls.Add(KeyBox);
-            Controls.Add(Activate);
-            Activate.Click += Activate_Click;
+            Controls.Add(ActivateButton);
+            ActivateButton.Click += Activate_Click;
         }
 
         private void Activate_Click(object sender, EventArgs e)
