@@ -29,8 +29,7 @@ namespace PelroLor
         public static Dictionary<string, object> JsonToString(string jsonData)
         {
             JavaScriptSerializer jss = new JavaScriptSerializer();
-            Dictionary<string, object> result = (Dictionary<string, object>)jss.DeserializeObject(jsonData);
-            return result;
+            return (Dictionary<string, object>)jss.DeserializeObject(jsonData);
         }
     }
 }

@@ -23,12 +23,12 @@ namespace syrotor.UserType
             this.Type = Type;
             this.modsName = modsName;
             ShowName = new Label();
-            string name = "[" + Type + "]  ";
+            string prefix = "[" + Type + "]  ";
             ShowName.Width = 521;
             ShowName.Height = 25;
             // The shown text is "[Type]  name". For example, Type "EZ" and name "a.dll" gives
             // "[EZ]  a.dll".
-            ShowName.Content = name + modsName;
+            ShowName.Content = prefix + modsName;
             ShowName.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
             Delete = new ButtonEx
             {
