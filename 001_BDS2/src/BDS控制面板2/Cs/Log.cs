@@ -62,26 +62,23 @@ namespace BDS控制面板2.Cs
                             // Inner line breaks are removed, so each entry takes exactly one line
                             // in the console.
                             info = info.Replace("\n",string.Empty).Replace("\r", string.Empty);
-                            main.cmd_User.CmdBox.Dispatcher.Invoke(new Action(() =>
+                            if(Convert.ToBoolean(main.ServerNumGet(syrotor.UserType.ServerTypeID.CmdNoColor)))
                             {
-                                if(Convert.ToBoolean(main.ServerNumGet(syrotor.UserType.ServerTypeID.CmdNoColor)))
+                                main.cmd_User.CmdBox.Text += (panel? ImgTime + " " + info + "\n" : info + "\n");
+                            }
+                            else
+                            {
+                                if(panel)
                                 {
-                                    main.cmd_User.CmdBox.Text += (panel? ImgTime + " " + info + "\n" : info + "\n");
+                                    Run img = new Run(ImgTime);
+                                    img.Foreground =  new SolidColorBrush(Color.FromArgb(100, 255, 255, 255));
+                                    main.cmd_User.CmdBox.Inlines.Add(img);
                                 }
-                                else
-                                {
-                                    if(panel)
-                                    {
-                                        Run img = new Run(ImgTime);
-                                        img.Foreground =  new SolidColorBrush(Color.FromArgb(100, 255, 255, 255));
-                                        main.cmd_User.CmdBox.Inlines.Add(img);
-                                    }
-                                    Run run = new Run(" " + info);
-                                    run.Foreground = new SolidColorBrush(color);
-                                    main.cmd_User.CmdBox.Inlines.Add(run);
-                                    main.cmd_User.CmdBox.Inlines.Add(new LineBreak());
-                                }
-                            }));
+                                Run run = new Run(" " + info);
+                                run.Foreground = new SolidColorBrush(color);
+                                main.cmd_User.CmdBox.Inlines.Add(run);
+                                main.cmd_User.CmdBox.Inlines.Add(new LineBreak());
+                            }
                         }));
                     }; break;
                 // These boxes are updated synchronously from the calling thread, and the leading
